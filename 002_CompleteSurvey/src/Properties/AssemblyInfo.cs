@@ -1,0 +1,11 @@
+namespace A
+{
+    class AssemblyInfoAttribute: System.Attribute
+    {
+        
+        public AssemblyInfoAttribute(string str)
+        {
+         
+        }
+    }
+}
