@@ -87,10 +87,10 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
                             _logger.Info("Finished Calling GetContactReference");
                         if (contact != null)
                         {
-                            string emailBody = GetContactEmail(PostEntityImage, contact, contactId, name, cc, service);
+                            string emailBody = GetContactEmail(PostEntityImage, contact, contactId, cc, name, service);
 
                             string toEmail = contact.Contains("fullname") ? contact.Attributes["fullname"].ToString() : "";
-                            Guid ownerContactId = contact.Contains("contactid") ? ((EntityReference)contact.Attributes["contactid"]).Id : context.UserId;
+                            Guid ownerContactId = contact.Contains("contactid") ? (Guid)contact.Attributes["contactid"] : context.UserId;
 
                             if (!string.IsNullOrEmpty(toEmail))
                                 SendEmail(service, toEmail, contactId, emailBody, name, ownerContactId);
@@ -251,9 +251,9 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
                 if (ownerEntity != null)
                 {
                     if (ownerEntity.LogicalName == "systemuser")
-                        ownerEmail = ownerEntity.Contains("internalemailaddress") ? ((EntityReference)ownerEntity.Attributes["internalemailaddress"]).Name.ToString() : "";
+                        ownerEmail = ownerEntity.Contains("internalemailaddress") ? ownerEntity.Attributes["internalemailaddress"].ToString() : "";
                     else if (ownerEntity.LogicalName == "contact")
-                        ownerEmail = ownerEntity.Contains("emailaddress1") ? ((EntityReference)ownerEntity.Attributes["emailaddress1"]).Name.ToString() : "";
+                        ownerEmail = ownerEntity.Contains("emailaddress1") ? ownerEntity.Attributes["emailaddress1"].ToString() : "";
                 }
             }
 
@@ -283,7 +283,7 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
                 {
                     string csID = "";
                     if (item.Contains("new_customersurveyid"))
-                        csID = ((EntityReference)item.Attributes["new_customersurveyid"]).Id.ToString();
+                        csID = ((Guid)item.Attributes["new_customersurveyid"]).ToString();
                     if (string.IsNullOrEmpty(csID))
                         continue;
                     else
