@@ -1,0 +1,8 @@
+namespace TelriNia.Xrm.PowerPack.Service
+{
+    public enum RegistrationStatus
+    {
+        Unregistered,
+        Registered
+    }
+}
