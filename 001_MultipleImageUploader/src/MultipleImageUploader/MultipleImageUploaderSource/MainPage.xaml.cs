@@ -150,6 +150,13 @@ namespace MultipleImageUploader
                 this.ProcessError(err);
             }
         }
+        /// <summary>
+        /// Keeps the organisation of the images read by LoadImages.
+        /// </summary>
+        private void FinishLoadImages(string fileName, bool isDefault, string orgId)
+        {
+            _imageCrmOrg = orgId;
+        }
         private void ProcessError(Exception ex)
         {
             string error = "Exception: " + ex.Message;
