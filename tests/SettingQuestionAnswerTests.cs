@@ -24,7 +24,7 @@ namespace TelriNia.Xrm.PowerPack.Tests
 
             run.Service.Create(new Entity("new_questionnumber", LevelId));
             Guid product = ParentQuestion(run, "Which product?", "1");
-            Guid region = ParentQuestion(run, "Which region?", "2");
+            ParentQuestion(run, "Which region?", "2");
 
             Entity defaultAnswer = new Entity("new_defaultansweroverwrite");
             defaultAnswer["new_settingwithpackage"] = new EntityReference("new_setting", SettingId);
