@@ -70,11 +70,32 @@ namespace TelriNia.Xrm.PowerPack.Create_Survey_Question
 
         private void _chkDataGridHeader_Checked(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                foreach (SurveyQuestionEntity surveyQuestionEntity in _mainViewModel.SurveyQuestionsRecords)
+                    surveyQuestionEntity.IsRecordSelected = true;
+                _mainViewModel.SurveyQuestionsRecords.Refresh();
+            }
+            catch (Exception ex)
+            {
+                Deployment.Current.Dispatcher.BeginInvoke(
+                  new ThreadStart(() => MessageBox.Show("Function Name: _chkDataGridHeader_Checked" + "\n" + ex.Message)));
+            }
         }
 
         private void _chkDataGridHeader_Unchecked(object sender, RoutedEventArgs e)
         {
-
+            try
+            {
+                foreach (SurveyQuestionEntity surveyQuestionEntity in _mainViewModel.SurveyQuestionsRecords)
+                    surveyQuestionEntity.IsRecordSelected = false;
+                _mainViewModel.SurveyQuestionsRecords.Refresh();
+            }
+            catch (Exception ex)
+            {
+                Deployment.Current.Dispatcher.BeginInvoke(
+                  new ThreadStart(() => MessageBox.Show("Function Name: _chkDataGridHeader_Unchecked" + "\n" + ex.Message)));
+            }
         }
 
         private void btnAddQuestion_Click(object sender, RoutedEventArgs e)

@@ -188,6 +188,11 @@ namespace TelriNia.Xrm.OrganizationService
         }
     }
 
+    [DataContract(Name = "RetrieveEntityResponse", Namespace = XrmNamespaces.Contracts)]
+    public class RetrieveEntityResponse : OrganizationResponse
+    {
+    }
+
     [DataContract(Name = "EntityMetadata", Namespace = XrmNamespaces.Metadata)]
     public class EntityMetadata
     {

@@ -17,6 +17,7 @@ namespace TelriNia.Xrm.OrganizationService
     [ServiceKnownType(typeof(FetchExpression))]
     [ServiceKnownType(typeof(Money))]
     [ServiceKnownType(typeof(OptionSetValue))]
+    [ServiceKnownType(typeof(RetrieveEntityResponse))]
     public interface IOrganizationService
     {
         [OperationContract(AsyncPattern = true, Action = XrmNamespaces.Services + "/IOrganizationService/Create", ReplyAction = XrmNamespaces.Services + "/IOrganizationService/CreateResponse")]
