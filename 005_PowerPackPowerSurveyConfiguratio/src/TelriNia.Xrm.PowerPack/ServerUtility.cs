@@ -24,10 +24,14 @@ namespace TelriNia.Xrm.PowerPack
         }
 
         /// <summary>
-        /// The organisation's id and name, read from the OData OrganizationSet on the first call.
+        /// The organisation's id and name, read from the OData OrganizationSet on the first call;
+        /// outside CRM (no context), an empty id and name.
         /// </summary>
         public static OrganizationData GetOrganizationData(bool refresh)
         {
+            if (GetXrmContext() == null)
+                return new OrganizationData { Id = Guid.Empty, Name = string.Empty };
+
             if (_organizationData == null || refresh)
             {
                 ScriptObject organization = CrmODataService.RetrieveMultipleSync("Organization");
@@ -42,7 +46,8 @@ namespace TelriNia.Xrm.PowerPack
         }
 
         /// <summary>
-        /// Xrm.Page.context of the page or of its parent, or null when neither has one.
+        /// Xrm.Page.context of the page or of its parent, else the context that GetGlobalContext()
+        /// (ClientGlobalContext.js.aspx) gives a page outside a form, or null when there is none.
         /// </summary>
         internal static ScriptObject GetXrmContext()
         {
@@ -52,6 +57,8 @@ namespace TelriNia.Xrm.PowerPack
                 if (xrm != null)
                     return (ScriptObject)((ScriptObject)xrm.GetProperty("Page")).GetProperty("context");
             }
+            if (HtmlPage.Window.GetProperty("GetGlobalContext") != null)
+                return (ScriptObject)HtmlPage.Window.Invoke("GetGlobalContext");
             return null;
         }
     }

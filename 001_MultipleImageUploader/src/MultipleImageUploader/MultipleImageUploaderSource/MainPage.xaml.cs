@@ -40,7 +40,7 @@ namespace MultipleImageUploader
             else
             {
                 const long gigaByte = 2147483647;
-                var binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
+                var binding = new BasicHttpBinding(BasicHttpSecurityMode.None);
                 binding.MaxReceivedMessageSize = gigaByte;
                 binding.MaxBufferSize = Int32.MaxValue;
                 var address = new System.ServiceModel.EndpointAddress("http://localhost:297/ImageService.svc");
