@@ -82,15 +82,15 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
 
                         if (_logger.IsInfoEnabled)
                             _logger.Info("Calling GetContactReference");
-                        Entity contact = GetContactReference(owner.Id, service);
+                        Entity contact = (contactId != null && contactId.LogicalName == "contact") ? GetContactReference(contactId.Id, service) : null;
                         if (_logger.IsInfoEnabled)
                             _logger.Info("Finished Calling GetContactReference");
                         if (contact != null)
                         {
                             string emailBody = GetContactEmail(PostEntityImage, contact, contactId, cc, name, service);
 
-                            string toEmail = contact.Contains("fullname") ? contact.Attributes["fullname"].ToString() : "";
-                            Guid ownerContactId = contact.Contains("contactid") ? (Guid)contact.Attributes["contactid"] : context.UserId;
+                            string toEmail = contact.Contains("emailaddress1") ? contact.Attributes["emailaddress1"].ToString() : "";
+                            Guid ownerContactId = owner.LogicalName == "systemuser" ? owner.Id : context.UserId;
 
                             if (!string.IsNullOrEmpty(toEmail))
                                 SendEmail(service, toEmail, contactId, emailBody, name, ownerContactId);
@@ -184,12 +184,12 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
                 email.Attributes["to"] = toColl;
 
 
-                email.Attributes["subject"] = emailBody;
+                email.Attributes["subject"] = name;
                 email.Attributes["regardingobjectid"] = contactId;
 
-                if (!string.IsNullOrEmpty(name))
+                if (!string.IsNullOrEmpty(emailBody))
                 {
-                    email.Attributes["description"] = name;
+                    email.Attributes["description"] = emailBody;
                 }
 
                 email.Attributes["directioncode"] = true;
@@ -260,7 +260,7 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
             StringBuilder sb = new StringBuilder();
 
             sb.Append("<table border=\"1\"><tr> <th> <B>SurveyGizmo Data Synchronized</B></th> </tr>");
-            sb.AppendLine("<tr> <th> <B>Synched Transcript Name</B></th> <th>" + WebUtility.HtmlEncode((contact.Contains("new_name")) ? contact.Attributes["new_name"].ToString() : "") + "</th></tr>");
+            sb.AppendLine("<tr> <th> <B>Synched Transcript Name</B></th> <th>" + WebUtility.HtmlEncode((PostEntityImage.Contains("new_name")) ? PostEntityImage.Attributes["new_name"].ToString() : "") + "</th></tr>");
             sb.AppendLine("<tr> <th> <B>Synched Transcript Link</B> </th> <th>" + WebUtility.HtmlEncode((owner != null) ? owner.Name.ToString() : "") + "</th></tr>");
             if (!string.IsNullOrEmpty(ownerEmail))
             {
@@ -275,7 +275,7 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
             if (_logger.IsInfoEnabled)
                 _logger.Info("Created the Email Body: " + contact.Id.ToString());
 
-            EntityCollection csEntities = GetAllCustomerSurveyByTransactionID(contact.Id.ToString(), service);
+            EntityCollection csEntities = GetAllCustomerSurveyByTransactionID(PostEntityImage.Id.ToString(), service);
             if (csEntities.Entities != null && csEntities.Entities.Count > 0)
             {
                 List<string> lstCustomerSurvey = new List<string>();
@@ -304,7 +304,7 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
                     List<Entity> filteredResponses = new List<Entity>();
                     if (customerResponses != null && customerResponses.Entities.Count > 0)
                     {
-                        filteredResponses = customerResponses.Entities.Where(x => x.Id.ToString() == csID).ToList();
+                        filteredResponses = customerResponses.Entities.Where(x => x.Contains("new_customersurveyquestionsid") && ((EntityReference)x.Attributes["new_customersurveyquestionsid"]).Id.ToString() == csID).ToList();
                     }
                     if (filteredResponses.Count > 0)
                     {
@@ -332,7 +332,7 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
         }
 
         /// <summary>
-        /// This function is used to get contact by owner.
+        /// This function is used to get the regarding contact.
         /// </summary>
         /// <param name="contactId"></param>
         /// <param name="service"></param>
