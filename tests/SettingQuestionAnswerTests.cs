@@ -67,6 +67,20 @@ namespace TelriNia.Xrm.PowerPack.Tests
         }
 
         [Fact]
+        public void UpdateThatChangesTheQuestionNumberBuildsTheTableOfTheNewOne()
+        {
+            CrmRun run = SettingUpdate();
+            Guid newLevel = run.Service.Create(new Entity("new_questionnumber", Guid.NewGuid()));
+            run.Target["new_questionnumberid"] = new EntityReference("new_questionnumber", newLevel);
+
+            run.Execute(new SettingQuestionAnswer.SettingQuestionAnswer());
+
+            Assert.Equal("<html><body><table border=\"1\" cellpadding=\"4\" cellspacing=\"0\">"
+                + "<tr><td><b>Question</b></td><td><b>Answer</b></td></tr>"
+                + "</table></body></html>", run.Target["new_questionandanswer"]);
+        }
+
+        [Fact]
         public void RunLogsOnlyWhenTheConfigIsAtInfo()
         {
             CrmRun silent = SettingUpdate();

@@ -66,6 +66,9 @@ namespace TelriNia.Xrm.PowerPack.SettingQuestionAnswer
                     if ((preImageEntity != null))
                     {
                         EntityReference questionReference = preImageEntity.Contains("new_questionnumberid") ? (EntityReference)preImageEntity.Attributes["new_questionnumberid"] : null;
+                        // An update that changes the question number takes the new one.
+                        if (entityRef.Contains("new_questionnumberid"))
+                            questionReference = (EntityReference)entityRef.Attributes["new_questionnumberid"];
 
                         if (questionReference == null)
                             return;
