@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using CrmHost;
 using Microsoft.Xrm.Sdk;
 using TelriNia.Xrm.PowerPack.CompleteSurvey;
 using Xunit;
@@ -100,6 +102,30 @@ namespace TelriNia.Xrm.PowerPack.Tests
             run.Execute(new SendCompletedEmail());
 
             Assert.Empty(run.Records("email"));
+        }
+
+        [Fact]
+        public void UpdatesAtOnceOnTheOnePluginInstanceEachLogThroughTheirOwnService()
+        {
+            SendCompletedEmail plugin = new SendCompletedEmail();
+            CrmRun first = TranscriptUpdate("alex@contoso.com");
+            CrmRun second = TranscriptUpdate("alex@contoso.com");
+            foreach (CrmRun run in new[] { first, second })
+            {
+                Entity config = new Entity("new_loggerconfig");
+                config["new_loglevel"] = "Info";
+                run.Service.Create(config);
+            }
+            PausingWriter firstTrace = new PausingWriter();
+            Thread firstRun = new Thread(() => plugin.Execute(new ServiceProvider(first.Context, first.Service, firstTrace)));
+
+            firstRun.Start();
+            firstTrace.Reached.WaitOne();
+            second.Execute(plugin);
+            firstTrace.Release.Set();
+            firstRun.Join();
+
+            Assert.Equal(second.Records("new_logentry").Count, first.Records("new_logentry").Count);
         }
     }
 }

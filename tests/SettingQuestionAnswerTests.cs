@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using CrmHost;
 using Microsoft.Xrm.Sdk;
 using Xunit;
 
@@ -32,6 +34,16 @@ namespace TelriNia.Xrm.PowerPack.Tests
             defaultAnswer["new_answernew"] = "PowerSurvey";
             defaultAnswer["statuscode"] = new OptionSetValue(1);
             run.Service.Create(defaultAnswer);
+            return run;
+        }
+
+        private static CrmRun LoggedSettingUpdate()
+        {
+            CrmRun run = SettingUpdate();
+            Entity config = new Entity("new_pluginconfig");
+            config["new_name"] = "SettingQuestionAnswer";
+            config["new_value"] = "info";
+            run.Service.Create(config);
             return run;
         }
 
@@ -87,11 +99,7 @@ namespace TelriNia.Xrm.PowerPack.Tests
             silent.Execute(new SettingQuestionAnswer.SettingQuestionAnswer());
             Assert.Empty(silent.Records("new_pluginlog"));
 
-            CrmRun logged = SettingUpdate();
-            Entity config = new Entity("new_pluginconfig");
-            config["new_name"] = "SettingQuestionAnswer";
-            config["new_value"] = "info";
-            logged.Service.Create(config);
+            CrmRun logged = LoggedSettingUpdate();
 
             logged.Execute(new SettingQuestionAnswer.SettingQuestionAnswer());
 
@@ -100,6 +108,24 @@ namespace TelriNia.Xrm.PowerPack.Tests
             Assert.All(entries, e => Assert.Equal("Info", e["new_level"]));
             Entity table = entries.Single(e => ((string)e["new_message"]).StartsWith("Value of Question and Answer :"));
             Assert.Equal(((string)table["new_message"]).Substring(0, 100), table["new_name"]);
+        }
+
+        [Fact]
+        public void UpdatesAtOnceOnTheOnePluginInstanceEachLogThroughTheirOwnService()
+        {
+            SettingQuestionAnswer.SettingQuestionAnswer plugin = new SettingQuestionAnswer.SettingQuestionAnswer();
+            CrmRun first = LoggedSettingUpdate();
+            CrmRun second = LoggedSettingUpdate();
+            PausingWriter firstTrace = new PausingWriter();
+            Thread firstRun = new Thread(() => plugin.Execute(new ServiceProvider(first.Context, first.Service, firstTrace)));
+
+            firstRun.Start();
+            firstTrace.Reached.WaitOne();
+            second.Execute(plugin);
+            firstTrace.Release.Set();
+            firstRun.Join();
+
+            Assert.Equal(second.Records("new_pluginlog").Count, first.Records("new_pluginlog").Count);
         }
     }
 }

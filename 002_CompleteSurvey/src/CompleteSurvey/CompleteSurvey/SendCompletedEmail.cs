@@ -19,7 +19,8 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
     /// </summary>
     public class SendCompletedEmail : IPlugin
     {
-        private PluginLogger _logger;
+        [ThreadStatic]
+        private static PluginLogger _logger;
 
         #region IPlugin Members
 

@@ -19,9 +19,10 @@ namespace TelriNia.Xrm.PowerPack.SettingQuestionAnswer
     public class SettingQuestionAnswer : IPlugin
     {
         /// <summary>
-        /// Logger instance.
+        /// Logger of the run on this thread (CRM runs one plug-in instance on several threads at once).
         /// </summary>
-        private PluginLogger _logger;
+        [ThreadStatic]
+        private static PluginLogger _logger;
      
         /// <summary>
         /// Provides a mechanism to inject trace code and resolve service instances.
