@@ -40,7 +40,7 @@ namespace TelriNia.Xrm.PowerPack.Tests
         }
 
         [Theory]
-        [InlineData("--item value rest", "value")]
+        [InlineData("--item all the value\r\nrest", "all the value")]
         [InlineData("--item\nvalue\nrest", "value")]
         [InlineData("--item\"all the value\"rest", "all the value")]
         [InlineData("--item'all the value'rest", "all the value")]

@@ -47,8 +47,10 @@ namespace TelriNia.Xrm.Common
                    {
                         case "\r":  // Two characters represent a CRLF (another is LF)
                         case "\n":
-                        case " ":
                             delimPos = text.IndexOf(delim, ++startPos);
+                            break;
+                        case " ":   // All the text to the end of the line
+                            delimPos = text.IndexOf("\r", ++startPos);
                             break;
                         case "\"":
                             delimPos = text.IndexOf("\"", ++startPos);
@@ -71,8 +73,8 @@ namespace TelriNia.Xrm.Common
                                 }
                             }
 
-                            if (delimPos == text.Length)
-                                delimPos = text.Length - 1;     // No closing delim, so use last position in file
+                            if (openCount > 0)
+                                delimPos = text.Length;         // No closing delim, so use the rest of the file
                             else
                                 delimPos--;         // delimPos was after the delim, so back up
                             break;
