@@ -64,8 +64,8 @@ namespace TelriNia.Xrm.Common
                                         QuoteMatch = QuoteMatch - 1;
                                     j = j + 1;
                                 }
-                                if (j == text.Length)
-                                    j = text.Length - 1;
+                                if (QuoteMatch > 0)
+                                    j = text.Length;
                                 else
                                     j = j - 1;
                                 break;
