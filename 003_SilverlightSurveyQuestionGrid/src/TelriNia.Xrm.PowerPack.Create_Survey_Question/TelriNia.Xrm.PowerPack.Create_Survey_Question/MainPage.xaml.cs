@@ -221,12 +221,12 @@ namespace TelriNia.Xrm.PowerPack.Create_Survey_Question
         {
             try
             {
-                if (e.Key == Key.Tab)
+                if (e.Key == Key.Tab || e.Key == Key.Back)
                 {
                     return;
                 }
-                //allow user to enter numeric value only.
-                var text = (sender as TextBox).Text + e.Key.ToString().Replace("NumPad", "");
+                //allow user to enter numeric value only, from the number pad or the top row (D0 to D9).
+                var text = (sender as TextBox).Text + Regex.Replace(e.Key.ToString(), @"^(NumPad|D)(?=\d$)", "");
 
                 Regex r = new Regex(@"^[\d]*$", RegexOptions.IgnoreCase);
 

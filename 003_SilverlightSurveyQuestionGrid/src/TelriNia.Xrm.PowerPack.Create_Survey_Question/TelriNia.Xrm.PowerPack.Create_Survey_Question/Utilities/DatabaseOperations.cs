@@ -72,8 +72,7 @@ namespace TelriNia.Xrm.PowerPack.Create_Survey_Question.Utilities
                 _intIndexCounter = _intIndexCounter + 1;
                 SaveSurveyQuestion();
             }
-
-            if (!(_intIndexCounter < pcvRecords.Count))
+            else
                 RaiseMessageEvent(OperationStatusMessage.Save_Successfully);
         }
 
@@ -135,6 +134,8 @@ namespace TelriNia.Xrm.PowerPack.Create_Survey_Question.Utilities
                 Deployment.Current.Dispatcher.BeginInvoke(
                     new ThreadStart(() => MessageBox.Show("Function Name: CreateSurveyQuestionCompleted" + "\n" + Ex.Message))
                    );
+                //go on with the remaining records
+                Deployment.Current.Dispatcher.BeginInvoke(new ThreadStart(() => CheckAndSaveRecord()));
             }
         }
 
@@ -219,7 +220,7 @@ namespace TelriNia.Xrm.PowerPack.Create_Survey_Question.Utilities
                 _intIndexCounter = _intIndexCounter + 1;
                 DeleteSurveyQuestion();
             }
-            if (!(_intIndexCounter < pcvRecords.Count))
+            else
             {
                 RaiseMessageEvent(OperationStatusMessage.Delete_Successfully);
             }

@@ -288,10 +288,14 @@ namespace TelriNia.Xrm.PowerPack.Create_Survey_Question.ViewModels
                     }
                 }
 
-                ExtendedImage extendedImage = new ExtendedImage();
-                extendedImage.LoadingCompleted += new EventHandler(extendedImage_LoadingCompleted);
-                extendedImage.LoadingFailed += new EventHandler<UnhandledExceptionEventArgs>(extendedImage_LoadingFailed);
-                extendedImage.UriSource = new Uri(imageURL, UriKind.RelativeOrAbsolute);
+                //A custom entity without a small icon has no image to load
+                if (imageURL != null)
+                {
+                    ExtendedImage extendedImage = new ExtendedImage();
+                    extendedImage.LoadingCompleted += new EventHandler(extendedImage_LoadingCompleted);
+                    extendedImage.LoadingFailed += new EventHandler<UnhandledExceptionEventArgs>(extendedImage_LoadingFailed);
+                    extendedImage.UriSource = new Uri(imageURL, UriKind.RelativeOrAbsolute);
+                }
 
             }
             catch (Exception ex)
