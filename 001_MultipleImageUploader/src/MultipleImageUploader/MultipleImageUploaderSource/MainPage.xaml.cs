@@ -87,6 +87,8 @@ namespace MultipleImageUploader
 
         void _imgClient_DeleteCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+             if (e.Error != null)
+                 MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK);
              var userstates = "";
              imgClient.RetrieveAsync(_crmOrgId, true, userstates);
              ImageControl.State = MultipleImageUploaderStates.Retrieve;
@@ -99,6 +101,8 @@ namespace MultipleImageUploader
 
         void _imgClient_SaveCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK);
             var userstates = "";
             imgClient.RetrieveAsync(_crmOrgId, true, userstates);
             ImageControl.State = MultipleImageUploaderStates.Retrieve;
