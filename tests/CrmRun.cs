@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using CrmHost;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Query;
@@ -26,6 +27,22 @@ namespace TelriNia.Xrm.PowerPack.Tests
         public void Execute(IPlugin plugin)
         {
             plugin.Execute(new ServiceProvider(Context, Service, TextWriter.Null));
+        }
+
+        /// <summary>
+        /// Runs the plug-in on another thread, held at its first trace line while the other run takes
+        /// place on the same plug-in instance: two updates at once on a CRM server.
+        /// </summary>
+        public void ExecuteAround(IPlugin plugin, CrmRun other)
+        {
+            PausingWriter trace = new PausingWriter();
+            Thread thread = new Thread(() => plugin.Execute(new ServiceProvider(Context, Service, trace)));
+
+            thread.Start();
+            trace.Reached.WaitOne();
+            other.Execute(plugin);
+            trace.Release.Set();
+            thread.Join();
         }
 
         public DataCollection<Entity> Records(string entityName)

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
-using CrmHost;
 using Microsoft.Xrm.Sdk;
 using TelriNia.Xrm.PowerPack.CompleteSurvey;
 using Xunit;
@@ -116,14 +114,8 @@ namespace TelriNia.Xrm.PowerPack.Tests
                 config["new_loglevel"] = "Info";
                 run.Service.Create(config);
             }
-            PausingWriter firstTrace = new PausingWriter();
-            Thread firstRun = new Thread(() => plugin.Execute(new ServiceProvider(first.Context, first.Service, firstTrace)));
 
-            firstRun.Start();
-            firstTrace.Reached.WaitOne();
-            second.Execute(plugin);
-            firstTrace.Release.Set();
-            firstRun.Join();
+            first.ExecuteAround(plugin, second);
 
             Assert.Equal(second.Records("new_logentry").Count, first.Records("new_logentry").Count);
         }

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
-using CrmHost;
 using Microsoft.Xrm.Sdk;
 using Xunit;
 
@@ -116,14 +114,8 @@ namespace TelriNia.Xrm.PowerPack.Tests
             SettingQuestionAnswer.SettingQuestionAnswer plugin = new SettingQuestionAnswer.SettingQuestionAnswer();
             CrmRun first = LoggedSettingUpdate();
             CrmRun second = LoggedSettingUpdate();
-            PausingWriter firstTrace = new PausingWriter();
-            Thread firstRun = new Thread(() => plugin.Execute(new ServiceProvider(first.Context, first.Service, firstTrace)));
 
-            firstRun.Start();
-            firstTrace.Reached.WaitOne();
-            second.Execute(plugin);
-            firstTrace.Release.Set();
-            firstRun.Join();
+            first.ExecuteAround(plugin, second);
 
             Assert.Equal(second.Records("new_pluginlog").Count, first.Records("new_pluginlog").Count);
         }
