@@ -1,4 +1,4 @@
-namespace A
+namespace TelriNia.Xrm.PowerPack.CompleteSurvey
 {
     class AssemblyInfoAttribute: System.Attribute
     {

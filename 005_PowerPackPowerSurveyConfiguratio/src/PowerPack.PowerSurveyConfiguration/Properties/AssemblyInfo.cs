@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-namespace A
+namespace TelriNia.Xrm.PowerPack.PowerSurveyConfiguration
 {
     class AssemblyInfoAttribute : System.Attribute
     {
