@@ -61,10 +61,9 @@ namespace TelriNia.Xrm.PowerPack.SettingQuestionAnswer
                     //FILTER THE ENTITY SETTING REFERENCE
                     Entity entityRef = (Entity)context.InputParameters["Target"];
 
-                    Entity preImageEntity
-                       = (context.PreEntityImages)["PreImage"];
+                    Entity preImageEntity = context.PreEntityImages["PreImage"];
 
-                    if ((preImageEntity != null))
+                    if (preImageEntity != null)
                     {
                         EntityReference questionReference = preImageEntity.Contains("new_questionnumberid") ? (EntityReference)preImageEntity.Attributes["new_questionnumberid"] : null;
                         // An update that changes the question number takes the new one.
@@ -95,7 +94,7 @@ namespace TelriNia.Xrm.PowerPack.SettingQuestionAnswer
                             _logger.Info("Value of Question and Answer :" + answer);
 
 
-                            entityRef[("new_questionandanswer")] = answer;                            
+                            entityRef["new_questionandanswer"] = answer;                            
                         }
                     }
                 }
@@ -178,7 +177,7 @@ namespace TelriNia.Xrm.PowerPack.SettingQuestionAnswer
 
                         if (_logger.IsInfoEnabled)
                         {
-                            _logger.Info("-----------Evaluating default Answer for Question " + _questionAnswerName.ToString());
+                            _logger.Info("-----------Evaluating default Answer for Question " + _questionAnswerName);
                         }
 
                         if (defaultAnswerForQuestionCollection != null && defaultAnswerForQuestionCollection.Entities.Count > 0)
