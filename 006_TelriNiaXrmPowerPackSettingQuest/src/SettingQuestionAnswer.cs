@@ -59,7 +59,7 @@ namespace TelriNia.Xrm.PowerPack.SettingQuestionAnswer
                 if (context.MessageName.ToLower() == "update" && context.InputParameters.Contains("Target"))
                 {
                     //FILTER THE ENTITY SETTING REFERENCE
-                    Entity entityRef = (Entity)context.InputParameters["Target"];
+                    Entity targetEntity = (Entity)context.InputParameters["Target"];
 
                     Entity preImageEntity = context.PreEntityImages["PreImage"];
 
@@ -67,8 +67,8 @@ namespace TelriNia.Xrm.PowerPack.SettingQuestionAnswer
                     {
                         EntityReference questionReference = preImageEntity.Contains("new_questionnumberid") ? (EntityReference)preImageEntity.Attributes["new_questionnumberid"] : null;
                         // An update that changes the question number takes the new one.
-                        if (entityRef.Contains("new_questionnumberid"))
-                            questionReference = (EntityReference)entityRef.Attributes["new_questionnumberid"];
+                        if (targetEntity.Contains("new_questionnumberid"))
+                            questionReference = (EntityReference)targetEntity.Attributes["new_questionnumberid"];
 
                         if (questionReference == null)
                             return;
@@ -94,7 +94,7 @@ namespace TelriNia.Xrm.PowerPack.SettingQuestionAnswer
                             _logger.Info("Value of Question and Answer :" + answer);
 
 
-                            entityRef["new_questionandanswer"] = answer;                            
+                            targetEntity["new_questionandanswer"] = answer;                            
                         }
                     }
                 }
