@@ -13,7 +13,6 @@ namespace TelriNia.Xrm.PowerPack.Create_Survey_Question.Utilities
         #region Private Properties
 
         public int? _display_Order;
-        private PropertyChangedEventHandler _propertyChanged;
 
         #region Properties
         public Guid Primary_Id
@@ -63,49 +62,21 @@ namespace TelriNia.Xrm.PowerPack.Create_Survey_Question.Utilities
         #endregion
 
         #region Events
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                PropertyChangedEventHandler oldHandler;
-                PropertyChangedEventHandler assumedHandler = _propertyChanged;
-
-                do
-                {
-                    oldHandler = assumedHandler;
-                    PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)System.Delegate.Combine(oldHandler, value);
-                    assumedHandler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref _propertyChanged, newHandler, oldHandler);
-                }
-                while (assumedHandler != oldHandler);
-            }
-            remove
-            {
-                PropertyChangedEventHandler oldHandler;
-                PropertyChangedEventHandler assumedHandler = _propertyChanged;
-
-                do
-                {
-                    oldHandler = assumedHandler;
-                    PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)System.Delegate.Remove(oldHandler, value);
-                    assumedHandler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref _propertyChanged, newHandler, oldHandler);
-                }
-                while (assumedHandler != oldHandler);
-            }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
         #endregion
 
         #region Public Methods
         public void RaisePropertyChanged(string propertyName)
         {
-            if (_propertyChanged != null)
+            if (PropertyChanged != null)
             {
                 if (Deployment.Current.Dispatcher != null && !Deployment.Current.Dispatcher.CheckAccess())
                 {
-                    Deployment.Current.Dispatcher.BeginInvoke((System.Threading.ThreadStart)delegate { _propertyChanged(this, new PropertyChangedEventArgs(propertyName)); });
+                    Deployment.Current.Dispatcher.BeginInvoke((System.Threading.ThreadStart)delegate { PropertyChanged(this, new PropertyChangedEventArgs(propertyName)); });
                 }
                 else
                 {
-                    _propertyChanged(this, new PropertyChangedEventArgs(propertyName));
+                    PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
                 }
             }
         }
