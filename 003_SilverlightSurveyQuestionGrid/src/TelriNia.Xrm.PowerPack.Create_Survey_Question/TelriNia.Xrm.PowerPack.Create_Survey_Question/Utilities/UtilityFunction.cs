@@ -10,13 +10,13 @@ namespace TelriNia.Xrm.PowerPack.Create_Survey_Question.Utilities
     {
         #region "Methods"
 
-        public static string GetAttributeValue(object pobjAttributeValue, string pstrAttributeName, Entity pstrEntity)
+        public static string GetAttributeValue(object pobjAttributeValue, string pstrAttributeName, Entity pobjEntity)
         {
             string strAttributeValue = null;
 
             if (pobjAttributeValue != null)
             {
-                FormattedValueCollection fvcAttributeCollection = pstrEntity.FormattedValues;
+                FormattedValueCollection fvcAttributeCollection = pobjEntity.FormattedValues;
                 OrganizationService.KeyValuePair<string, string> kvpAttributeValue = fvcAttributeCollection.Where(t => t.Key == pstrAttributeName).FirstOrDefault();
 
                 if (kvpAttributeValue != null)
@@ -49,9 +49,9 @@ namespace TelriNia.Xrm.PowerPack.Create_Survey_Question.Utilities
             return strAttributeValue;
         }
 
-        public static EntityReference GetEntityReferenceValue(object pobjAttributeValue, string pstrAttributeName, Entity pstrEntity)
+        public static EntityReference GetEntityReferenceValue(object pobjAttributeValue, string pstrAttributeName, Entity pobjEntity)
         {
-            Type type = ((object)pobjAttributeValue).GetType();
+            Type type = pobjAttributeValue.GetType();
             if (type == typeof(EntityReference))
                 return (EntityReference)pobjAttributeValue;
             else
