@@ -39,9 +39,8 @@ namespace MultipleImageUploader
                 imgClient = new MultipleImageUploader.TelriNia.Services.GetSetImages.ImageClient();
             else
             {
-                const long gigaByte = 2147483647;
                 var binding = new BasicHttpBinding(BasicHttpSecurityMode.None);
-                binding.MaxReceivedMessageSize = gigaByte;
+                binding.MaxReceivedMessageSize = Int32.MaxValue;
                 binding.MaxBufferSize = Int32.MaxValue;
                 var address = new System.ServiceModel.EndpointAddress("http://localhost:297/ImageService.svc");
                 imgClient = new MultipleImageUploader.TelriNia.Services.GetSetImages.ImageClient(binding, address);
