@@ -76,11 +76,11 @@ namespace MultipleImageUploader
         {
             if (e.Action == ClickAction.Select)
             {
-                 var result = HtmlPage.Window.Invoke("OnImageAction", new string[] { e.Action.ToString(),((ImageItem)ImageControl.SelectedImages[0]).Name });
+                 HtmlPage.Window.Invoke("OnImageAction", new string[] { e.Action.ToString(),((ImageItem)ImageControl.SelectedImages[0]).Name });
             }
             else
             {
-                var result = HtmlPage.Window.Invoke("OnImageAction", new string[] { e.Action.ToString() });
+                HtmlPage.Window.Invoke("OnImageAction", new string[] { e.Action.ToString() });
             }
         }
 
@@ -122,13 +122,13 @@ namespace MultipleImageUploader
         {
             if (e.Error != null)
             {
-                var result = MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK);
+                MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK);
                 return;
             }
 
             if (!string.IsNullOrEmpty(e.Errorlog))
             {
-                var result = MessageBox.Show(e.Errorlog, "Error", MessageBoxButton.OK);
+                MessageBox.Show(e.Errorlog, "Error", MessageBoxButton.OK);
                 return;
             }
 
@@ -171,7 +171,7 @@ namespace MultipleImageUploader
         }
         private void ShowMessage(string msg)
         {
-            var result = MessageBox.Show(msg);
+            MessageBox.Show(msg);
         }
     }
 }
