@@ -28,11 +28,11 @@ namespace MultipleImageUploader.ImageResizer
             byte[] buf;
 
             buf = new byte[stream.Length];//declare arraysize
-            int k = stream.Read(buf, 0, buf.Length);
+            stream.Read(buf, 0, buf.Length);
 
             MemoryStream fileMemoryStream = new MemoryStream(buf, true);
 
-            if (fileExtension.ToLower() == "jpg" || fileExtension.ToLower() == ("jpeg"))
+            if (fileExtension.ToLower() == "jpg" || fileExtension.ToLower() == "jpeg")
             {
 
                 JpegDecoder jpegDe = new JpegDecoder();
@@ -45,7 +45,7 @@ namespace MultipleImageUploader.ImageResizer
                 JpegEncoder jpegEnc = new JpegEncoder();
                 jpegEnc.Encode(newResizedImage, this.stream);
             }
-            else if (fileExtension.ToLower() == ("png"))
+            else if (fileExtension.ToLower() == "png")
             {
                 PngDecoder pngDe = new PngDecoder();
                 pngDe.Decode(decodedImage, fileMemoryStream);
@@ -57,7 +57,7 @@ namespace MultipleImageUploader.ImageResizer
                 PngEncoder pngEnc = new PngEncoder();
                 pngEnc.Encode(newResizedImage, this.stream);
             }
-            else if (fileExtension.ToLower() == ("bmp"))
+            else if (fileExtension.ToLower() == "bmp")
             {
                 BmpDecoder bmpDe = new BmpDecoder();
                 bmpDe.Decode(decodedImage, fileMemoryStream);
