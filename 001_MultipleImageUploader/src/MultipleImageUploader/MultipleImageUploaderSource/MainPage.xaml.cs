@@ -31,9 +31,9 @@ namespace MultipleImageUploader
 
             imagesCol = new ObservableCollection<ImageItem>();
             ImageControl.Loaded += new RoutedEventHandler(_mic_Loaded);
-            ImageControl.OnAddClick += new MultipleImageUploader.Controls.MultipleImageControl.OnActionkClickDelegate(_mic_OnAddClick);
-            ImageControl.OnDeleteClick += new MultipleImageUploader.Controls.MultipleImageControl.OnActionkClickDelegate(_mic_OnDeleteClick);
-            ImageControl.OnOtherActionClick += new MultipleImageUploader.Controls.MultipleImageControl.OnActionkClickDelegate(_mic_OnOtherActionClick);
+            ImageControl.OnAddClick += new MultipleImageUploader.Controls.MultipleImageControl.OnActionClickDelegate(_mic_OnAddClick);
+            ImageControl.OnDeleteClick += new MultipleImageUploader.Controls.MultipleImageControl.OnActionClickDelegate(_mic_OnDeleteClick);
+            ImageControl.OnOtherActionClick += new MultipleImageUploader.Controls.MultipleImageControl.OnActionClickDelegate(_mic_OnOtherActionClick);
 
             if (!ServerUtility.GetServerUrl().Contains("MultipleImageUploaderPage.html"))
                 imgClient = new MultipleImageUploader.TelriNia.Services.GetSetImages.ImageClient();
@@ -144,9 +144,9 @@ namespace MultipleImageUploader
                 var image = CrmODataService.RetrieveMultipleSync(entityName);
 
                 string fileName = (string)image.GetProperty("new_image");
-                string newValue = (string)image.GetProperty("new_orgid");
+                string orgId = (string)image.GetProperty("new_orgid");
                 bool isDefault = (bool)image.GetProperty("new_isdefault");
-                this.FinishLoadImages(fileName, isDefault, newValue);
+                this.FinishLoadImages(fileName, isDefault, orgId);
             }
             catch (Exception err)
             {

@@ -19,11 +19,11 @@ namespace MultipleImageUploader.Controls
         private bool _isInSelectMode;
         private MultipleImageUploaderStates _state = MultipleImageUploaderStates.Normal;
 
-        public delegate void OnActionkClickDelegate(object sender, ActionEventArgs e);
+        public delegate void OnActionClickDelegate(object sender, ActionEventArgs e);
 
-        public event OnActionkClickDelegate OnAddClick;
-        public event OnActionkClickDelegate OnDeleteClick;
-        public event OnActionkClickDelegate OnOtherActionClick;
+        public event OnActionClickDelegate OnAddClick;
+        public event OnActionClickDelegate OnDeleteClick;
+        public event OnActionClickDelegate OnOtherActionClick;
 
         public MultipleImageControl()
         {
