@@ -91,10 +91,10 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
                             string emailBody = GetContactEmail(PostEntityImage, contact, contactId, cc, name, service);
 
                             string toEmail = contact.Contains("emailaddress1") ? contact.Attributes["emailaddress1"].ToString() : "";
-                            Guid ownerContactId = owner.LogicalName == "systemuser" ? owner.Id : context.UserId;
+                            Guid ownerUserId = owner.LogicalName == "systemuser" ? owner.Id : context.UserId;
 
                             if (!string.IsNullOrEmpty(toEmail))
-                                SendEmail(service, toEmail, contactId, emailBody, name, ownerContactId);
+                                SendEmail(service, toEmail, contactId, emailBody, name, ownerUserId);
 
                         }//if (contact != null)
                     } //if (PostEntityImage != null)
@@ -119,8 +119,8 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
         /// <param name="contactId"></param>
         /// <param name="emailBody"></param>
         /// <param name="name"></param>  
-        /// <param name="ownerContactId"></param>  
-        private void SendEmail(IOrganizationService service, string toContactEmail, EntityReference contactId, string emailBody, string name, Guid ownerContactId)
+        /// <param name="ownerUserId"></param>  
+        private void SendEmail(IOrganizationService service, string toContactEmail, EntityReference contactId, string emailBody, string name, Guid ownerUserId)
         {
             try
             {
@@ -128,7 +128,7 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
                     _logger.Info("Calling SendEmail");
 
                 Entity email = new Entity("email");
-                EntityReference fromEntity = new EntityReference("systemuser", ownerContactId);
+                EntityReference fromEntity = new EntityReference("systemuser", ownerUserId);
 
                 Entity from = new Entity("activityparty");
                 from["partyid"] = fromEntity;
@@ -225,7 +225,7 @@ namespace TelriNia.Xrm.PowerPack.CompleteSurvey
         {
             Entity lognew = new Entity("new_logentry");
             lognew["new_name"] = message;
-            Guid logguid = service.Create(lognew);
+            service.Create(lognew);
         }
 
         /// <summary>
