@@ -26,18 +26,18 @@ namespace TelriNia.Xrm.PowerPack.PowerSurvey.SurveyResponse
                     }
                     if (!String.IsNullOrEmpty(strInitialValue))
                     {
-                        decimal? isNumber = IsNumber(strInitialValue);
-                        DateTime? isDate = IsDate(strInitialValue, service, context.UserId);
-                        if (isNumber != null)
+                        decimal? number = IsNumber(strInitialValue);
+                        DateTime? date = IsDate(strInitialValue, service, context.UserId);
+                        if (number != null)
                         {
-                            if (isNumber >= 0 && isNumber <= 1000000000)
+                            if (number >= 0 && number <= 1000000000)
                             {
-                                ans["po_answerdecimal"] = isNumber;
+                                ans["po_answerdecimal"] = number;
                             }
                         }
-                        else if (isDate != null)
+                        else if (date != null)
                         {
-                            ans["po_answerdate"] = isDate;
+                            ans["po_answerdate"] = date;
                         }
                     }
                 }
@@ -55,9 +55,9 @@ namespace TelriNia.Xrm.PowerPack.PowerSurvey.SurveyResponse
 
         public decimal? IsNumber(string strIntegerValue)
         {
-            decimal isNumber;
-            if (decimal.TryParse(strIntegerValue, out isNumber))
-                return isNumber;
+            decimal number;
+            if (decimal.TryParse(strIntegerValue, out number))
+                return number;
             else
                 return null;
         }
